@@ -727,6 +727,7 @@ namespace CW_Forever
             // This is actually samples per cycle. For example, 12000 / 600 Hz = 20 samples per
             // sine period.
             double dBPS = _writer.SampleRate / dFrequency;
+            stream.SetLength(0);                        // Rebuild the buffer, dropping the previous call's samples
             Sample8Bit sample = new Sample8Bit(false);  // Not stereo
             // 128 is the zero level for unsigned 8-bit audio, so writing it produces silence.
             sample.LeftChannel = 128;           // To provide a bit smoother reeception

@@ -73,6 +73,18 @@ namespace CW_Forever.Tests
         }
 
         [Fact]
+        public void EachCallRebuildsTheElementsFromItsOwnSpeeds()
+        {
+            MemoryStream ms = new MemoryStream();
+            using (CW_FOREVER cw = new CW_FOREVER(ms, false))
+            {
+                cw.GenerateCwWavFile("E", 600, 20, 20, 1, 100, 0, 1);
+                cw.GenerateCwWavFile("E", 600, 10, 10, 1, 100, 0, 1);
+            }
+            Assert.Equal(44 + 8 * Dit + 8 * 2 * Dit, ms.Length);
+        }
+
+        [Fact]
         public void VolumeScalesThePeakAndSoftnessLengthensTheRamp()
         {
             // Volume 50 gives a peak of 127 * 50 / 100 = 63; softness 2 ramps over 30 samples.
