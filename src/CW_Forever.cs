@@ -625,8 +625,6 @@ namespace CW_Forever
                     AddElem(dFreq, dWPM, dFwWPM, ELEM.DAH);
                     AddElem(dFreq, dWPM, dFwWPM, ELEM.ELEM_SPACE);
                     AddElem(dFreq, dWPM, dFwWPM, ELEM.DIT);
-                    AddElem(dFreq, dWPM, dFwWPM, ELEM.ELEM_SPACE);
-                    AddElem(dFreq, dWPM, dFwWPM, ELEM.DAH);
                     break;
                 case ')':
                     AddElem(dFreq, dWPM, dFwWPM, ELEM.DAH);
