@@ -15,7 +15,7 @@ namespace CW_Forever
     {// Generates a wav file based on a string of characters
 
         public delegate void WordGenHandler(CW_FOREVER cwf, string word, int count);    // Generate the next word
-        public delegate void StatusHandler(CW_FOREVER cwf, string word, int nRecordTime);    // 2D0B - Generate Final Recording Time
+        public delegate void StatusHandler(CW_FOREVER cwf, string word, int nRecordTime);    // Generate Final Recording Time
         /// <summary>
         /// These element buffers are static, so every instance shares them. Constructing another
         /// instance replaces them for all instances.
@@ -36,7 +36,7 @@ namespace CW_Forever
         private int _Volume;
         #region "Event Declaration"
         public event WordGenHandler _eventWordGenerated;    // Create a Word Generated Event and
-        public event StatusHandler _eventStatus;            // 2D0B - Create a Status Genarated Event
+        public event StatusHandler _eventStatus;            // Create a Status Genarated Event
         #endregion
 
         public CW_FOREVER(Stream output) : this(output, true) { }
@@ -47,7 +47,7 @@ namespace CW_Forever
         private int _MaxTime;
         private int _SampleRate = 12000;
         private int _CwSoftness = 1;
-        private int _RecordTime;      // 2D02 - Store record time
+        private int _RecordTime;      // Store record time
         /// <summary>
         /// The sample rate must be set before the writer is created, because the writer takes its
         /// rate from _SampleRate.
@@ -84,12 +84,12 @@ namespace CW_Forever
             
             // Integer math, so 50 percent gives 127 * 50 / 100 = 63. At 100 percent the peak is
             // 127, which keeps 128 +/- 127 inside a byte (1..255).
-            _Volume = 127 * nVolume / 100;                      // 2D06 calculate the local share of volume
-            _CwSoftness = nCwSoftness;                          // 2D06 set CwSoftness
+            _Volume = 127 * nVolume / 100;                      // calculate the local share of volume
+            _CwSoftness = nCwSoftness;                          // set CwSoftness
             // The limit is converted from minutes to samples so it can be compared directly with
             // the writer position. For example, 2 minutes gives 12000 * 60 * 2 = 1,440,000.
             if (nMaxTime > 0)
-            {                    // 2D0A - Set _MaxTime accordingly
+            {                    // Set _MaxTime accordingly
 
                 _MaxTime = _SampleRate * 60 * nMaxTime;
             }
@@ -101,7 +101,7 @@ namespace CW_Forever
             GenerateElements(dFreq, dWPM, dFwWPM);              // Generate the required Elements
 
             _CurrentWord = "";
-            if (_eventStatus != null) _eventStatus(this, "START: Generate CW .WAV File!",0); // 2D0B
+            if (_eventStatus != null) _eventStatus(this, "START: Generate CW .WAV File!",0);
 
             // An empty string skips this loop entirely. Only the trailing word space and a word
             // event carrying an empty word are then written.
@@ -134,7 +134,7 @@ namespace CW_Forever
             // recording end with silence rather than directly after the last tone.
             GenerateCharacter(' ', dFreq, dWPM, dFwWPM, nWordSpacing);  // Just to play it super safe
             // The result is whole seconds, truncated. For example, 90,500 samples / 12000 gives 7.
-            _RecordTime = (int)_writer.GetStreamPos()/_SampleRate;      // 2D02 - Store Record Time
+            _RecordTime = (int)_writer.GetStreamPos()/_SampleRate;      // Store Record Time
             // The final word has no trailing space in the text, so it is reported here instead of
             // inside the loop.
             _LastWord = _CurrentWord;
@@ -142,7 +142,7 @@ namespace CW_Forever
             if (_eventWordGenerated != null)
                 _eventWordGenerated(this, _LastWord, _CharCount);       // Send out the Word Generated event
 
-            if (_eventStatus != null) _eventStatus(this, "DONE: Generating  CW .WAV File!", _RecordTime); // 2D0B
+            if (_eventStatus != null) _eventStatus(this, "DONE: Generating  CW .WAV File!", _RecordTime);
         }
         /// <summary>
         /// Every character that is not a space is preceded by a character gap, never followed by
@@ -752,12 +752,12 @@ namespace CW_Forever
                 // This is the ramp length in samples. Softness 1 gives 20 samples, which is about
                 // 1.7 ms at 12000 Hz, and softness 5 gives 60. The ramps keep the tone from
                 // starting and stopping abruptly, which would click.
-                double Hardness = 10 + _CwSoftness*10;            // 2D08 - Calculate Hardness based on _CwSoftness
+                double Hardness = 10 + _CwSoftness*10;            // Calculate Hardness based on _CwSoftness
                 // If a tone is shorter than twice the ramp length, both ramps overlap and the
                 // first branch wins. Such a tone never reaches full level.
                 for (int i = 0; i < dDuration; i++)
                 {// First/Last samples (Hardness) are ramped - providing a quick shape for start/end of tone
-                    double dSample;                             // 2D07 - calculate dSample here
+                    double dSample;                             // calculate dSample here
                     if (i < Hardness)
                     {// Ramp the wave up at the beginning
                         // The ratio rises linearly from 0 toward 1 across the ramp.
