@@ -15,7 +15,7 @@ namespace CW_Forever
     {// Generates a wav file based on a string of characters
 
         public delegate void WordGenHandler(CW_FOREVER cwf, string word, int count);    // Generate the next word
-        public delegate void StatusHandler(CW_FOREVER cwf, string word, int nRecordTime);    // Generate Final Recording Time
+        public delegate void StatusHandler(CW_FOREVER cwf, string status, int nRecordTime);    // Generate Final Recording Time
         /// <summary>
         /// These element buffers are static, so every instance shares them. Constructing another
         /// instance replaces them for all instances.
@@ -722,9 +722,8 @@ namespace CW_Forever
         /// </summary>
         private void GenElBuff(bool bSpace, double dDuration, double dFrequency, Stream stream)
         {// Generate buffers of CW data - based on frequqency, DIT/DAH and (WPM/FWWPM)
-            // This is actually samples per cycle. For example, 12000 / 600 Hz = 20 samples per
-            // sine period.
-            double dBPS = _writer.SampleRate / dFrequency;
+            // For example, 12000 / 600 Hz = 20 samples per sine period.
+            double dSamplesPerCycle = _writer.SampleRate / dFrequency;
             stream.SetLength(0);                        // Rebuild the buffer, dropping the previous call's samples
             Sample8Bit sample = new Sample8Bit(false);  // Not stereo
             // 128 is the zero level for unsigned 8-bit audio, so writing it produces silence.
@@ -752,32 +751,32 @@ namespace CW_Forever
                 // This is the ramp length in samples. Softness 1 gives 20 samples, which is about
                 // 1.7 ms at 12000 Hz, and softness 5 gives 60. The ramps keep the tone from
                 // starting and stopping abruptly, which would click.
-                double Hardness = 10 + _CwSoftness*10;            // Calculate Hardness based on _CwSoftness
+                double dRampLength = 10 + _CwSoftness*10;         // Calculate the ramp length based on _CwSoftness
                 // If a tone is shorter than twice the ramp length, both ramps overlap and the
                 // first branch wins. Such a tone never reaches full level.
                 for (int i = 0; i < dDuration; i++)
-                {// First/Last samples (Hardness) are ramped - providing a quick shape for start/end of tone
+                {// First/Last samples (dRampLength) are ramped - providing a quick shape for start/end of tone
                     double dSample;                             // calculate dSample here
-                    if (i < Hardness)
+                    if (i < dRampLength)
                     {// Ramp the wave up at the beginning
                         // The ratio rises linearly from 0 toward 1 across the ramp.
-                        double dRatio = i / Hardness;
-                        dSample = Math.Sin(i / dBPS * 2 * Math.PI) * _Volume;
+                        double dRatio = i / dRampLength;
+                        dSample = Math.Sin(i / dSamplesPerCycle * 2 * Math.PI) * _Volume;
                         // The cast to byte truncates toward zero. Full volume stays within 1..255,
                         // so no wrap occurs.
                         sample.LeftChannel = (byte)(dRatio * dSample + 128);
                     }
-                    else if (i > dDuration - Hardness)
+                    else if (i > dDuration - dRampLength)
                     {// Ramp the wave back down at the end
-                        double dRatio = (dDuration-i)/ Hardness;
+                        double dRatio = (dDuration-i)/ dRampLength;
                         // The phase continues from i rather than restarting, so the waveform stays
                         // continuous into the ramp down.
-                        dSample = Math.Sin(i / dBPS * 2 * Math.PI) * _Volume;
+                        dSample = Math.Sin(i / dSamplesPerCycle * 2 * Math.PI) * _Volume;
                         sample.LeftChannel = (byte)(dRatio * dSample + 128);
                     }
                     else
                     {// Full level...
-                        dSample = Math.Sin(i / dBPS * 2 * Math.PI) * _Volume;
+                        dSample = Math.Sin(i / dSamplesPerCycle * 2 * Math.PI) * _Volume;
                         sample.LeftChannel = (byte)(dSample + 128);
                     }
                     if (sw!=null)
@@ -798,23 +797,23 @@ namespace CW_Forever
             // 1.2 / WPM seconds per dit is the PARIS timing. At 20 WPM this gives 1.2 / 20 * 12000
             // = 720 samples, and the dah is 3 * 720 = 2160. A WPM of zero gives an infinite
             // duration.
-            double _dDefaultDit = 1.2 / dWPM * _SampleRate;     // WPM - each dit is 60/WPM/50 seconds
+            double dDefaultDit = 1.2 / dWPM * _SampleRate;     // WPM - each dit is 60/WPM/50 seconds
             // The Farnsworth speed stretches only the gaps between characters and words. At 10 WPM
             // the dit is 1440 samples, so a CHAR_SPACE is 4320 and a SPACE is 5760. When dFwWPM
             // equals dWPM this is standard timing.
-            double _dDefaultFwDit = 1.2 / dFwWPM * _SampleRate;     // Fwd WPM - each dit is 60/WPM/50 seconds
+            double dDefaultFwDit = 1.2 / dFwWPM * _SampleRate;     // Fwd WPM - each dit is 60/WPM/50 seconds
             double dD1 = 1;
             bool bSpace = true;
             if (theElem == ELEM.DAH)
             {
-                dD1 = _dDefaultDit * 3;
+                dD1 = dDefaultDit * 3;
                 bSpace = false;
                 GenElBuff(bSpace, dD1, dFrequency, _mStreamDah);
                 return;
             }
             if (theElem == ELEM.DIT)
             {
-                dD1 = _dDefaultDit * 1;
+                dD1 = dDefaultDit * 1;
                 bSpace = false;
                 GenElBuff(bSpace, dD1, dFrequency, _mStreamDit);
                 return;
@@ -823,14 +822,14 @@ namespace CW_Forever
             {
                 // The gap inside a character uses the sending speed, so the characters themselves
                 // keep their shape when the Farnsworth speed is slower.
-                dD1 = _dDefaultDit * 1;
+                dD1 = dDefaultDit * 1;
                 GenElBuff(bSpace, dD1, dFrequency, _mStreamElSpace);
                 return;
             }
             if (theElem == ELEM.CHAR_SPACE)
             {
                 // Three Farnsworth dits between the characters of a word.
-                dD1 = _dDefaultFwDit * 3;
+                dD1 = dDefaultFwDit * 3;
                 GenElBuff(bSpace, dD1, dFrequency, _mStreamChSpace);
                 return;
             }
@@ -838,7 +837,7 @@ namespace CW_Forever
             {
                 // Four units rather than seven, because the following character's leading
                 // CHAR_SPACE supplies the other three.
-                dD1 = _dDefaultFwDit * 4;
+                dD1 = dDefaultFwDit * 4;
                 GenElBuff(bSpace, dD1, dFrequency, _mStreamSpace);
                 return;
             }
