@@ -802,43 +802,34 @@ namespace CW_Forever
             // the dit is 1440 samples, so a CHAR_SPACE is 4320 and a SPACE is 5760. When dFwWPM
             // equals dWPM this is standard timing.
             double dDefaultFwDit = 1.2 / dFwWPM * _SampleRate;     // Fwd WPM - each dit is 60/WPM/50 seconds
-            double dD1 = 1;
-            bool bSpace = true;
             if (theElem == ELEM.DAH)
             {
-                dD1 = dDefaultDit * 3;
-                bSpace = false;
-                GenElBuff(bSpace, dD1, dFrequency, _mStreamDah);
+                GenElBuff(false, dDefaultDit * 3, dFrequency, _mStreamDah);
                 return;
             }
             if (theElem == ELEM.DIT)
             {
-                dD1 = dDefaultDit * 1;
-                bSpace = false;
-                GenElBuff(bSpace, dD1, dFrequency, _mStreamDit);
+                GenElBuff(false, dDefaultDit, dFrequency, _mStreamDit);
                 return;
             }
             if (theElem == ELEM.ELEM_SPACE)
             {
                 // The gap inside a character uses the sending speed, so the characters themselves
                 // keep their shape when the Farnsworth speed is slower.
-                dD1 = dDefaultDit * 1;
-                GenElBuff(bSpace, dD1, dFrequency, _mStreamElSpace);
+                GenElBuff(true, dDefaultDit, dFrequency, _mStreamElSpace);
                 return;
             }
             if (theElem == ELEM.CHAR_SPACE)
             {
                 // Three Farnsworth dits between the characters of a word.
-                dD1 = dDefaultFwDit * 3;
-                GenElBuff(bSpace, dD1, dFrequency, _mStreamChSpace);
+                GenElBuff(true, dDefaultFwDit * 3, dFrequency, _mStreamChSpace);
                 return;
             }
             if (theElem == ELEM.SPACE)
             {
                 // Four units rather than seven, because the following character's leading
                 // CHAR_SPACE supplies the other three.
-                dD1 = dDefaultFwDit * 4;
-                GenElBuff(bSpace, dD1, dFrequency, _mStreamSpace);
+                GenElBuff(true, dDefaultFwDit * 4, dFrequency, _mStreamSpace);
                 return;
             }
         }
