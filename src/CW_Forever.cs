@@ -122,11 +122,10 @@ namespace CW_Forever
                 {
                     _CurrentWord = _CurrentWord + theString[pos];   // Assemble the word
                 }
-                int nPos = (int)_writer.GetStreamPos();
                 // The limit is checked only at a space, so the recording always stops between
                 // words, never partway through one. Because of this the file can run past the
                 // limit by up to one word.
-                if (theString[pos] == ' ' && _MaxTime > 0 && nPos > _MaxTime)
+                if (theString[pos] == ' ' && _MaxTime > 0 && _writer.GetStreamPos() > _MaxTime)
                     break;
                 GenerateCharacter(theString[pos], dFreq, dWPM, dFwWPM, nWordSpacing);   // Generate the Character
             }
